@@ -1,0 +1,23 @@
+/*
+ * Declares the three possible rock-paper-scissors answers as an enum.
+ */
+using SYNEDOR.Dorvarel.Conditions;
+
+using UnityEngine;
+
+using UnityEngine.Events;
+
+
+
+
+namespace SYNEDOR.Dorvarel.MiniGames.RPS
+{
+
+    [System.Serializable]
+    public enum RPSAnswer
+    {
+        Rock,
+        Paper,
+        Scissors
+    };
+}
