@@ -1,7 +1,6 @@
 /*
  * Declares the lab mini-game's enemy behaviour options and its tile kinds.
  */
-using SYNEDOR.Dorvarel.Abstraction;
 
 using SYNEDOR.Dorvarel.Conditions;
 

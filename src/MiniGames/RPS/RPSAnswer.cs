@@ -10,7 +10,7 @@ using UnityEngine.Events;
 
 
 
-namespace SYNEDOR.Dorvarel.MiniGames.RPS
+namespace SYNEDOR.Dorvarel.MiniGames
 {
 
     [System.Serializable]
