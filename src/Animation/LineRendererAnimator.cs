@@ -74,7 +74,7 @@ namespace SYNEDOR.Dorvarel.Animation
                 }
             }
 
-            var newPosition = Vector3.Lerp(_animationDataSteps[_nextIdx - 1].TargetPosition, _animationDataSteps[_nextIdx].TargetPosition, _timePassed / _animationDataSteps[_nextIdx - 1].AnimationTime);
+            var newPosition = Vector3.Lerp(_animationDataSteps[_nextIdx - 1].TargetPosition, _animationDataSteps[_nextIdx].TargetPosition, _timePassed / _animationDataSteps[_nextIdx].AnimationTime);
             _lineRenderer.SetPosition(1, newPosition);
             _timePassed += Time.deltaTime;
         }
