@@ -301,7 +301,7 @@ namespace UnityEngine
         private Vector3 _localScale = Vector3.one;
 
         public Vector3 localPosition { get => _localPosition; set => _localPosition = value; }
-        public Quaternion localRotation { get => _localRotation; set => _localRotation = value; }
+        public Quaternion localRotation { get => _localRotation; set => _localRotation = value.normalized; }
         public Vector3 localScale { get => _localScale; set => _localScale = value; }
         public int childCount => _children.Count;
         public Transform GetChild(int index) => _children[index];
@@ -331,7 +331,7 @@ namespace UnityEngine
         public Quaternion rotation
         {
             get => _parent == null ? _localRotation : _parent.rotation * _localRotation;
-            set => _localRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value;
+            set => localRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value;
         }
 
         public Vector3 lossyScale => _parent == null ? _localScale : Vector3.Scale(_parent.lossyScale, _localScale);
@@ -377,12 +377,12 @@ namespace UnityEngine
 
         public void Rotate(Vector3 axis, float angle)
         {
-            _localRotation = _localRotation * Quaternion.AngleAxis(angle, axis);
+            localRotation = _localRotation * Quaternion.AngleAxis(angle, axis);
         }
 
         public void Rotate(float xAngle, float yAngle, float zAngle)
         {
-            _localRotation = _localRotation * Quaternion.Euler(xAngle, yAngle, zAngle);
+            localRotation = _localRotation * Quaternion.Euler(xAngle, yAngle, zAngle);
         }
 
         public IEnumerator GetEnumerator() => _children.ToArray().GetEnumerator();
