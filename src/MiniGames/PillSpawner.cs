@@ -67,6 +67,7 @@ namespace SYNEDOR.Dorvarel.MiniGames
 
         public void AddPillToCup(Pill pill)
         {
+            _activePills.Remove(pill);
             _cupPills.Add(pill);
         }
 
