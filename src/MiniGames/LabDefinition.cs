@@ -88,8 +88,7 @@ namespace SYNEDOR.Dorvarel.MiniGames
 
         public void SetLabFromArray(LabTileType[][] labTiles)
         {
-            // As shown, it only logs a warning and leaves _rows unchanged.
-            Debug.LogWarning($"{nameof(LabDefinition)}.{nameof(SetLabFromArray)} is an Editor-only function and won't have an effect in a bulid.");
+            _rows = new List<LabRow>(System.Array.ConvertAll(labTiles, row => new LabRow { Row = row }));
         }
 
 
