@@ -571,7 +571,10 @@ namespace UnityEngine
         private const int c_defaultLevel = 5;
         private static int s_level = c_defaultLevel;
 
-        public static string[] names { get; } = { "Very Low", "Low", "Medium", "High", "Very High", "Ultra" };
+        private static readonly string[] s_names = { "Very Low", "Low", "Medium", "High", "Very High", "Ultra" };
+
+        /// <summary>A new copy each time, as Unity's is.</summary>
+        public static string[] names => (string[])s_names.Clone();
 
         public static int GetQualityLevel() => s_level;
 
