@@ -65,7 +65,5 @@ namespace UnityEngine
         public bool GetBool(string name) => _parameters.TryGetValue(name, out bool value) && value;
 
         public void SetTrigger(string name) => _parameters[name] = true;
-
-        public void ResetTrigger(string name) => _parameters[name] = false;
     }
 }

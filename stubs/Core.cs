@@ -144,8 +144,6 @@ namespace UnityEngine
             return component != null;
         }
 
-        public T[] GetComponents<T>() => Components.Where(c => !c.Destroyed && c is T).Cast<T>().ToArray();
-
         public T GetComponentInChildren<T>(bool includeInactive = false)
         {
             if (!includeInactive && !activeInHierarchy)
@@ -217,7 +215,6 @@ namespace UnityEngine
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public Component GetComponent(Type type) => gameObject.GetComponent(type);
         public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
-        public T[] GetComponents<T>() => gameObject.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
         public T GetComponentInParent<T>(bool includeInactive = false) => gameObject.GetComponentInParent<T>(includeInactive);
         public void SendMessage(string methodName, object value = null) => gameObject.SendMessage(methodName, value);
@@ -305,7 +302,6 @@ namespace UnityEngine
         public Vector3 localScale { get => _localScale; set => _localScale = value; }
         public int childCount => _children.Count;
         public Transform GetChild(int index) => _children[index];
-        public Transform root => _parent == null ? this : _parent.root;
 
         public Transform parent
         {

@@ -67,8 +67,6 @@ namespace UnityEngine
 
     public class Rigidbody : Component
     {
-        private bool _sleeping;
-
         public Vector3 velocity;
         public float mass = 1f;
         public RigidbodyConstraints constraints;
@@ -87,14 +85,16 @@ namespace UnityEngine
                 ForceMode.Acceleration => force * Time.fixedDeltaTime,
                 _ => force * Time.fixedDeltaTime / mass,
             };
-            _sleeping = false;
         }
 
-        public void Sleep() => _sleeping = true;
+        /// <summary>Nothing is simulated, so there is nothing to put to sleep or wake.</summary>
+        public void Sleep()
+        {
+        }
 
-        public void WakeUp() => _sleeping = false;
-
-        public bool IsSleeping() => _sleeping;
+        public void WakeUp()
+        {
+        }
     }
 
     public static class Physics

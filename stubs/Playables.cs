@@ -52,8 +52,6 @@ namespace UnityEngine.Playables
 
         public static PlayableGraph Create(string name = null) => new PlayableGraph { Data = new GraphData() };
 
-        public bool IsValid() => Data != null && !Data.Destroyed;
-
         public bool Connect(Playable source, int sourceOutputPort, Playable destination, int destinationInputPort)
         {
             destination.Node.Inputs[destinationInputPort] = source.Node;
@@ -114,7 +112,6 @@ namespace UnityEngine.Playables
 
         public static Playable Create(PlayableGraph graph, int inputCount = 0) => new Playable(graph.AddNode(null, inputCount));
 
-        public bool IsValid() => Node != null && !Node.Graph.Destroyed;
         public int GetInputCount() => Node.Inputs.Length;
         public Playable GetInput(int inputIndex) => new Playable(Node.Inputs[inputIndex]);
         public float GetInputWeight(int inputIndex) => Node.Weights[inputIndex];

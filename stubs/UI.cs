@@ -19,8 +19,6 @@ namespace UnityEngine.Events
 
         public void AddListener(UnityAction call) => _listeners.Add(call);
 
-        public void RemoveListener(UnityAction call) => _listeners.Remove(call);
-
         public void RemoveAllListeners() => _listeners.Clear();
 
         public void Invoke()
