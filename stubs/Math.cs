@@ -619,7 +619,6 @@ namespace UnityEngine
             }
             return new Vector3(rx, ry, rz);
         }
-
     }
 
     public static class Mathf
@@ -671,8 +670,6 @@ namespace UnityEngine
 
         // Math.Round rounds halves to even, matching Unity.
         public static int RoundToInt(float f) => (int)Math.Round(f);
-
-
     }
 
     [Serializable]
