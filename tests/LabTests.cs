@@ -195,6 +195,9 @@ namespace Dorvarel.Tests
             var lab = Scene(level);
             var view = lab.GetComponent<LabLevelView>();
             lab.GetComponent<LabGameUIController>().SetupGameUI();
+            // A bigger level first, so the smaller one leaves ten spare tiles hidden at the grid's end.
+            view.ChangeLevel(Level(Grid(6, new string('.', 30)), new(0, 0), new(5, 4), 1));
+            Run(1);
             view.ChangeLevel(level);
             Run(1);
             LabTileEditorHelper Helper(int x, int y) => _grid.GetChild(x + 5 * y).GetComponent<LabTileEditorHelper>();
@@ -206,13 +209,13 @@ namespace Dorvarel.Tests
             Helper(1, 0).Rotate();
             Assert.True(_grid.GetChild(1).localRotation == Quaternion.Euler(0, 0, 90));
             const string edited = "C|||E" + "|a..X" + "|.|.." + "E....";
-            Assert.Equal(SpritesOf(edited), Shown());
+            Assert.Equal(SpritesOf(edited), Shown()[..20]);
 
             view.SaveCurrentLayout();
             Assert.Equal(edited.Select(t => (LabTileType)Codes.IndexOf(t)), Enumerable.Range(0, 20).Select(i => level.LabTiles[i / 5, i % 5]));
             Assert.Empty(Logged(LogType.Warning));
             view.ChangeLevel(level);
-            Assert.Equal(SpritesOf(edited), Shown());
+            Assert.Equal(SpritesOf(edited), Shown()[..20]);
 
             view.Clear();
             Assert.Equal(0, _grid.childCount);

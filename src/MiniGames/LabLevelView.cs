@@ -688,7 +688,7 @@ namespace SYNEDOR.Dorvarel.MiniGames
             LabTileType[][] newLabGrid = new LabTileType[_labGrid.constraintCount][];
             int currentRow = 0;
             int currentCol = 0;
-            for (int i = 0; i < _labGrid.transform.childCount; i += 1)
+            for (int i = 0; i < currentCols; i += 1)
             {
                 // Starts a new row array at every wrap. After currentRows entries, the column goes
                 // back to zero and the row advances.
