@@ -80,7 +80,7 @@ namespace Dorvarel.Tests
 
         private Transform Entity(string prefab) => Entities(prefab).Single();
 
-        private Sprite[] Shown() => _grid.Cast<Transform>().Select(t => t.GetComponent<Image>().sprite).ToArray();
+        private Sprite[] Shown() => _grid.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.GetComponent<Image>().sprite).ToArray();
 
         private Sprite[] SpritesOf(string layout) => layout.Select(c => _sprites[Codes.IndexOf(c)]).ToArray();
 
@@ -209,13 +209,13 @@ namespace Dorvarel.Tests
             Helper(1, 0).Rotate();
             Assert.True(_grid.GetChild(1).localRotation == Quaternion.Euler(0, 0, 90));
             const string edited = "C|||E" + "|a..X" + "|.|.." + "E....";
-            Assert.Equal(SpritesOf(edited), Shown()[..20]);
+            Assert.Equal(SpritesOf(edited), Shown());
 
             view.SaveCurrentLayout();
             Assert.Equal(edited.Select(t => (LabTileType)Codes.IndexOf(t)), Enumerable.Range(0, 20).Select(i => level.LabTiles[i / 5, i % 5]));
             Assert.Empty(Logged(LogType.Warning));
             view.ChangeLevel(level);
-            Assert.Equal(SpritesOf(edited), Shown()[..20]);
+            Assert.Equal(SpritesOf(edited), Shown());
 
             view.Clear();
             Assert.Equal(0, _grid.childCount);
