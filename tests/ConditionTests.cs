@@ -56,7 +56,8 @@ namespace Dorvarel.Tests
         public void AndAndOrConditionsRaiseOnlyWhenTheCombinedResultFlips()
         {
             BasicCondition a = Basic(true), b = Basic(false), c = Basic(false), d = Basic(false);
-            var and = Host.Asset<AndCondition>(("_AndConditions", new Condition[] { a, b }));
+            // An empty slot is skipped, and the entry after it is still heard.
+            var and = Host.Asset<AndCondition>(("_AndConditions", new Condition[] { a, null, b }));
             var or = Host.Asset<OrCondition>(("_orConditions", new[] { c, d }));
             Assert.True(Host.Asset<AndCondition>().GetState());
             Assert.False(and.GetState());

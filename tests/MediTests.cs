@@ -170,6 +170,14 @@ namespace Dorvarel.Tests
             Assert.True(_sleep.activeSelf && !IsOn && _dorvarel.GetBool("grabRight") && _inHand.activeSelf);
             Assert.True(_camera.Priority == 10 && _hidden.activeSelf && !_shown.activeSelf);
             Assert.All(Spawned(), p => Assert.True(!p.gameObject.activeSelf && p.transform.parent == null));
+
+            // Five caught pills of three sizes all went back to the pool: the next patient spawns no new one.
+            Play(2);
+            for (int i = 0; i < 5; i++)
+            {
+                Next();
+            }
+            Assert.Equal(5, Spawned().Count());
         }
 
         [Fact]

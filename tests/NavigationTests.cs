@@ -212,6 +212,25 @@ namespace Dorvarel.Tests
         }
 
         [Fact]
+        public void AClickDuringTheArrivalTurnEndsTheTurnAndOnlyTheNewWalkReportsItsEnd()
+        {
+            WaypointMovementController max = Host.Load(() =>
+            {
+                Tour();
+                return Character(_hall);
+            });
+            Frames(2);
+            max.MoveToPosition(_lab);
+            RunUntil(() => _events.Contains("reached Lab"));
+            Frames(1);
+            _events.Clear();
+
+            max.MoveToPosition(_hall);
+            RunUntil(() => _events.Contains("reached Hall"));
+            Assert.Equal(new[] { "target Hall", "walking True", "reached Hall", "walking False" }, _events);
+        }
+
+        [Fact]
         public void TheWalkingActionsPlayStepClipsAndSetTheAnimatorWhileWalking()
         {
             MoveAudioAction steps = null;
@@ -305,11 +324,12 @@ namespace Dorvarel.Tests
         }
 
         [Fact]
-        public void NothingLightsForTheCurrentWaypointAnUnreachableOneOrAnInactiveButton()
+        public void NothingLightsBeforeTheFirstWaypointForTheCurrentOneAnUnreachableOneOrAnInactiveButton()
         {
             BasicCondition toLone = Host.Asset<BasicCondition>(), toLab = Host.Asset<BasicCondition>();
             var canvas = new GameObject("Navigation canvas");
-            Button[] buttons = HelpScene(() => State(_gate, toLone, State(Point("Lone", 9, 9), toLab, State(_lab))), 1, 100, canvas.transform);
+            // Help is due from the first frame, before the start point is reported as reached.
+            Button[] buttons = HelpScene(() => State(_gate, toLone, State(Point("Lone", 9, 9), toLab, State(_lab))), 0.25f, 100, canvas.transform);
 
             Assert.All(Scales(8, buttons), s => Assert.Equal(1f, s));
             toLone.SetState(true);

@@ -38,6 +38,7 @@ namespace SYNEDOR.Dorvarel.Conditions
         {
             foreach (var condition in _AndConditions)
             {
+                if (condition == null) { continue; }
                 condition.OnConditionChanged += AndConditions_OnConditionChanged;
             }
         }
@@ -46,6 +47,7 @@ namespace SYNEDOR.Dorvarel.Conditions
         {
             foreach (var condition in _AndConditions)
             {
+                if (condition == null) { continue; }
                 condition.OnConditionChanged -= AndConditions_OnConditionChanged;
             }
         }

@@ -90,7 +90,7 @@ namespace SYNEDOR.Dorvarel.HelpSystems
         private void ShowHelp()
         {
             Waypoint target = _questManager.GetFirstWaypointWithTriggerForCurrentState();
-            if (target == null || _currentWaypoint == target) { return; }
+            if (target == null || _currentWaypoint == null || _currentWaypoint == target) { return; }
             
             if (!_currentWaypoint.FindPathToTarget(target, new(), out var path)) {return;}
 

@@ -48,6 +48,12 @@ namespace SYNEDOR.Dorvarel.MiniGames
 
             foreach (var enemy in EnemyBehaviors)
             {
+                if (enemy == null)
+                {
+                    Debug.LogWarning($"{nameof(LabLevelModel)} {name} has an empty {nameof(EnemyBehaviors)} slot.");
+                    continue;
+                }
+
                 if (!IsPositionValid(enemy.StartPosition))
                 {
                     Debug.LogWarning($"{nameof(LabEnemyBehaviorDefinition)} {enemy.name} has an invalid {nameof(enemy.StartPosition)} for {nameof(LabLevelModel)} {name}.");

@@ -46,6 +46,7 @@ namespace SYNEDOR.Dorvarel.MiniGames
                 Init();
             }
             _image.sprite = _visuals.GetSprite(type);
+            _currentIdx = (int)type;
         }
 
         public void CycleImage()

@@ -84,7 +84,8 @@ namespace SYNEDOR.Dorvarel.MiniGames
 
         private void ResetSubtitles()
         {
-            _subtitlesText.text = _subtitlesDefaultText;
+            // Before any line has set up subtitles there is no default yet, and the text stays.
+            _subtitlesText.text = _subtitlesDefaultText ?? _subtitlesText.text;
             _subtitleCanvas.SetActive(false);
         }
 

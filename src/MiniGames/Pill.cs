@@ -180,7 +180,7 @@ namespace SYNEDOR.Dorvarel.MiniGames
 
         public override int GetHashCode()
         {
-            return System.HashCode.Combine(Type, gameObject.name);
+            return System.HashCode.Combine(gameObject.name);
         }
     }
 }

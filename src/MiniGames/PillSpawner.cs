@@ -29,7 +29,7 @@ namespace SYNEDOR.Dorvarel.MiniGames
             if (_inactivePills.Count == 0)
             {
                 pill = Instantiate(_pillPrefab);
-                pill.gameObject.name = $"Spawned Pill {_activePills.Count}";
+                pill.gameObject.name = $"Spawned Pill {_activePills.Count + _cupPills.Count}";
             }
             else
             {

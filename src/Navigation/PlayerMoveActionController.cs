@@ -35,9 +35,11 @@ namespace SYNEDOR.Dorvarel.Navigation
 
         public void SetMoveController(WaypointMovementController owner)
         {
+            if (_owner != null) { _owner.OnMoveStatusChanged -= SetWalk; }
             _owner = owner;
-            // Subscribes at once instead of waiting for the next OnEnable.
-            owner.OnMoveStatusChanged += SetWalk;
+            // Subscribes at once instead of waiting for the next OnEnable; a disabled component
+            // subscribes when it is enabled.
+            if (isActiveAndEnabled) { owner.OnMoveStatusChanged += SetWalk; }
         }
     }
 }

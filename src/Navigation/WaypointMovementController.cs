@@ -165,8 +165,8 @@ namespace SYNEDOR.Dorvarel.Navigation
 
             var targetRotation = Quaternion.LookRotation(target);
             // RotateTowards lands exactly on targetRotation once the remaining angle is smaller
-            // than one step, which ends the loop.
-            while (transform.rotation != targetRotation)
+            // than one step, which ends the loop; a new move (the flag cleared) ends it as well.
+            while (_wasWaypointTriggered && transform.rotation != targetRotation)
             {
                 transform.rotation = Quaternion.RotateTowards(transform.rotation, targetRotation, _maxRotationAnglePerSecondDegree * Time.deltaTime);
                 yield return null;
@@ -174,7 +174,7 @@ namespace SYNEDOR.Dorvarel.Navigation
 
             ToggleRotationResponsibility(true);
 
-            OnMoveStatusChanged.Invoke(false);
+            if (_wasWaypointTriggered) { OnMoveStatusChanged.Invoke(false); }
         }
 
         /// <summary>

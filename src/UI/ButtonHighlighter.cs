@@ -72,10 +72,10 @@ namespace SYNEDOR.Dorvarel.UI
 
             _highlight = true;
             _increasing = true;
-            // Reads the current x scale as a factor between the bounds, which is clamped to 0..1.
-            // With a default x scale of 1 and bounds of 0.9 and 1.1, the first sweep starts
-            // halfway, at 0.5.
-            _progress = Mathf.InverseLerp(_lowerScaleFactor, _upperScaleFactor, transform.localScale.x);
+            // Reads the current x scale, relative to the default, as a factor between the bounds,
+            // which is clamped to 0..1. At the default scale and bounds of 0.9 and 1.1, the first
+            // sweep starts halfway, at 0.5.
+            _progress = Mathf.InverseLerp(_lowerScaleFactor, _upperScaleFactor, transform.localScale.x / _defaultScale.x);
         }
 
         public void StopHighlighting()
