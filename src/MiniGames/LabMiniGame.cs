@@ -1,16 +1,6 @@
 /*
  * Declares the lab mini-game's enemy behaviour options and its tile kinds.
  */
-
-using SYNEDOR.Dorvarel.Conditions;
-
-using UnityEngine;
-
-using UnityEngine.Events;
-
-
-
-
 namespace SYNEDOR.Dorvarel.MiniGames
 {
     [System.Serializable]
