@@ -670,31 +670,31 @@ namespace SYNEDOR.Dorvarel.MiniGames
 
             // Counts active children up to the first hidden one. FillGrid hides only trailing
             // children, so this count is the number of tiles in use.
-            int currentCols = 0;
-            foreach (Transform borderChild in _labGrid.transform)
+            int tileCount = 0;
+            foreach (Transform tile in _labGrid.transform)
             {
-                if (!borderChild.gameObject.activeInHierarchy)
+                if (!tile.gameObject.activeInHierarchy)
                 {
                     break;
                 }
-                currentCols += 1;
+                tileCount += 1;
             }
 
             // Divides the tile count by the layout's row constraint, which gives the tiles per
             // row. For example, 50 tiles over 5 rows gives 10.
-            int currentRows = currentCols / _labGrid.constraintCount;
+            int colCount = tileCount / _labGrid.constraintCount;
 
             // One inner array per grid row, each as long as the per-row count computed above.
             LabTileType[][] newLabGrid = new LabTileType[_labGrid.constraintCount][];
             int currentRow = 0;
             int currentCol = 0;
-            for (int i = 0; i < currentCols; i += 1)
+            for (int i = 0; i < tileCount; i += 1)
             {
-                // Starts a new row array at every wrap. After currentRows entries, the column goes
+                // Starts a new row array at every wrap. After colCount entries, the column goes
                 // back to zero and the row advances.
                 if (currentCol == 0)
                 {
-                    newLabGrid[currentRow] = new LabTileType[currentRows];
+                    newLabGrid[currentRow] = new LabTileType[colCount];
                 }
 
                 // The type is recovered from the displayed sprite, so sprite changes made in the
@@ -702,7 +702,7 @@ namespace SYNEDOR.Dorvarel.MiniGames
                 newLabGrid[currentRow][currentCol] = _tileVisuals.GetTileTypeFromSprite(_labGrid.transform.GetChild(i).GetComponent<Image>().sprite);
 
                 currentCol += 1;
-                if (currentCol == currentRows)
+                if (currentCol == colCount)
                 {
                     currentCol = 0;
                     currentRow += 1;
