@@ -169,12 +169,11 @@ namespace SYNEDOR.Dorvarel.MiniGames
                 return true;
             }
 
-            if (other is not Pill)
+            if (other is not Pill pillOther)
             {
                 return false;
             }
 
-            Pill pillOther = (Pill)other;
             return Type == pillOther.Type && gameObject.name.Equals(pillOther.gameObject.name);
         }
 
