@@ -134,7 +134,7 @@ namespace SYNEDOR.Dorvarel.MiniGames
             // this handler runs.
             if (_state == RPSGameState.GameEnd)
             {
-                EndPRS();
+                EndRPS();
             }
             else if (_state == RPSGameState.AwaitAudio)
             {
@@ -187,7 +187,7 @@ namespace SYNEDOR.Dorvarel.MiniGames
             }
         }
 
-        private void EndPRS()
+        private void EndRPS()
         {
             _canvasController.HideScoreCanvas();
             OnGameCompleted?.Invoke();
